@@ -201,6 +201,102 @@ namespace TalbeNex
         {
         }
 
+        public void OnStartupComplete(ref System.Array custom)
+        {
+            log_debug.WriteLine("-------------------OnStartupComplete-------------------");
+            try
+            {
+                // The add-in's folders live beside the default calendar, under its parent.
+                Outlook.NameSpace session = myOlApp.GetNamespace("MAPI");
+                MAPIRoot = (Outlook.MAPIFolder)session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderCalendar).Parent;
+                folders = MAPIRoot.Folders;
+                explorer = myOlApp.ActiveExplorer();
+                explorers = myOlApp.Explorers;
+                ExplorerCount = explorers.Count;
+                // eventSinks keeps a reference to every object whose events are handled here, so
+                // their handlers stay attached.
+                eventSinks = new ArrayList();
+                ((Outlook.ExplorerEvents_10_Event)explorer).BeforeItemCopy += new Outlook.ExplorerEvents_10_BeforeItemCopyEventHandler(Explorer_BeforeItemCopy);
+                ((Outlook.ExplorerEvents_10_Event)explorer).BeforeItemPaste += new Outlook.ExplorerEvents_10_BeforeItemPasteEventHandler(Explorer_BeforeItemPaste);
+                ((Outlook.ExplorerEvents_10_Event)explorer).Close += new Outlook.ExplorerEvents_10_CloseEventHandler(Explorer_Close);
+                ((Outlook.ApplicationEvents_11_Event)myOlApp).Quit += new Outlook.ApplicationEvents_11_QuitEventHandler(myOlApp_Quit);
+                eventSinks.Add(explorer);
+                eventSinks.Add(myOlApp);
+                CommandBar bar = explorer.CommandBars.Add("TalbeNex", MsoBarPosition.msoBarTop, false, true);
+                MyButtonSettings = (CommandBarButton)bar.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+                MyButtonSettings.Style = MsoButtonStyle.msoButtonCaption;
+                MyButtonSettings.Caption = "Settings";
+                MyButtonSettings.Click += new _CommandBarButtonEvents_ClickEventHandler(MyButtonSettings_Click);
+                CommandBarButton MyButtonGerirCalendario = (CommandBarButton)bar.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+                MyButtonGerirCalendario.Style = MsoButtonStyle.msoButtonCaption;
+                MyButtonGerirCalendario.Caption = "Calendars";
+                MyButtonGerirCalendario.Click += new _CommandBarButtonEvents_ClickEventHandler(MyButtonGerirCalendario_Click);
+                MyButtonRestaurar = (CommandBarButton)bar.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+                MyButtonRestaurar.Style = MsoButtonStyle.msoButtonCaption;
+                MyButtonRestaurar.Caption = "Restore";
+                MyButtonRestaurar.Click += new _CommandBarButtonEvents_ClickEventHandler(MyButtonRestaurar_Click);
+                bar.Visible = true;
+                eventSinks.Add(MyButtonSettings);
+                eventSinks.Add(MyButtonGerirCalendario);
+                eventSinks.Add(MyButtonRestaurar);
+            }
+            catch (Exception ex)
+            {
+                log_debug.WriteLine("erro OnStartupComplete: " + ex.Message + "->" + ex.Source.ToString());
+                u.escreve("erro OnStartupComplete: " + ex.Message + "->" + ex.Source.ToString());
+            }
+            // The timer must exist from the start, so settings never saved get 5 minutes and one
+            // period of 30 days.
+            if (u.getTimesincroHKCU() == "error") { u.setTimesincroHKCU("5"); }
+            if (u.getEspacotempoHKCU() == "error") { u.setEspacotempoHKCU("1"); }
+            espacotempo = Convert.ToInt32(u.getEspacotempoHKCU());
+            startTimer();
+        }
+
+        /// <summary>
+        /// Builds the list of calendars (the login's own first, then each one it assists) and their
+        /// folders "Calendar_iPC &lt;assistant&gt; &lt;permi&gt;", creating those not there yet.
+        /// </summary>
+        private void gerarCalendarios()
+        {
+            log_debug.WriteLine("-------------------gerarCalendarios-------------------");
+            string login = u.getLoginHKCU();
+            DataTable dtAssistants = bd.getAssistente(login);
+            assistentes = new string[dtAssistants.Rows.Count + 1];
+            assistentes[0] = login;
+            for (int i = 0; i < dtAssistants.Rows.Count; i++)
+            {
+                assistentes[i + 1] = dtAssistants.Rows[i].ItemArray.GetValue(0).ToString().Trim();
+            }
+            // Handlers from an earlier run, for another login or one that failed, are taken off
+            // first so none is attached twice.
+            if (myOlItems != null)
+            {
+                foreach (Outlook.Items items in myOlItems)
+                {
+                    if (items == null) { continue; }
+                    items.ItemAdd -= new Outlook.ItemsEvents_ItemAddEventHandler(myOlItems_ItemAdd);
+                    items.ItemChange -= new Outlook.ItemsEvents_ItemChangeEventHandler(myOlItems_ItemChange);
+                    items.ItemRemove -= new Outlook.ItemsEvents_ItemRemoveEventHandler(myOlItems_ItemRemove);
+                }
+            }
+            myMAPIFolders = new Outlook.MAPIFolder[assistentes.Length];
+            myOlItems = new Outlook.Items[assistentes.Length];
+            for (int i = 0; i < assistentes.Length; i++)
+            {
+                u.setAssistenteHKCU(assistentes[i]);
+                string nome = "Calendar_iPC " + assistentes[i] + " " + getpermi();
+                try { myMAPIFolders[i] = folders[nome]; }
+                catch { myMAPIFolders[i] = folders.Add(nome, Outlook.OlDefaultFolders.olFolderCalendar); }
+                myOlItems[i] = myMAPIFolders[i].Items;
+                myOlItems[i].ItemAdd += new Outlook.ItemsEvents_ItemAddEventHandler(myOlItems_ItemAdd);
+                myOlItems[i].ItemChange += new Outlook.ItemsEvents_ItemChangeEventHandler(myOlItems_ItemChange);
+                myOlItems[i].ItemRemove += new Outlook.ItemsEvents_ItemRemoveEventHandler(myOlItems_ItemRemove);
+            }
+            itensCount = new int[assistentes.Length];
+            getFolderItems();
+        }
+
 
         public void startTimer()
         {
@@ -1429,7 +1525,7 @@ namespace TalbeNex
                                 case DayOfWeek.Saturday: recPattern.DayOfWeekMask = Outlook.OlDaysOfWeek.olSaturday; break;
                             }
                             //(nao apagar comentado)olMonthNth ou olWeekNth..acho que olMonthNth de 4 em 4 semanas olWeekNth de 4 em 4 meses
-                            double day = System.Math.Round(dt.Day / 7.0);
+                            double day = System.Math.Ceiling(dt.Day / 7.0);
                             recPattern.Instance = (int)day; break;
                     }
                     int recInterval = Convert.ToInt32(dtRecurrent.Rows[0].ItemArray.GetValue(3).ToString());
@@ -1706,7 +1802,7 @@ namespace TalbeNex
                                 case DayOfWeek.Saturday: recPattern.DayOfWeekMask = Outlook.OlDaysOfWeek.olSaturday; break;
                             }
                             //(nao apagar comentado)olMonthNth ou olWeekNth..acho que olMonthNth de 4 em 4 semanas olWeekNth de 4 em 4 meses
-                            double day = System.Math.Round(dt.Day / 7.0);
+                            double day = System.Math.Ceiling(dt.Day / 7.0);
                             recPattern.Instance = (int)day;
                             break;
                     }
@@ -2077,6 +2173,10 @@ namespace TalbeNex
         public void Restaurar_Total()
         {
             log_debug.WriteLine("-------------------Restaurar_Total-------------------");
+            // Like the Restore button, the restore's own deletes and creates must not reach the
+            // item handlers as user edits.
+            del_old = del;
+            del = 1;
             try
             {
                 string login = u.getLoginHKCU();
@@ -2125,6 +2225,7 @@ namespace TalbeNex
                 log_debug.WriteLine("erro Restaurar_Total() " + ex.Message);
                 u.escreve("erro Restaurar_Total() " + ex.Message);
             }
+            del = del_old;
             log_debug.WriteLine("Fim Restaurar_Total");
         }
         
@@ -2206,7 +2307,6 @@ namespace TalbeNex
             assistentes = null;
             Clock.Close();
             Clock.Dispose();
-            Clock = null;
             explorer = null;
             explorers = null;
             f = null;
@@ -2316,7 +2416,6 @@ namespace TalbeNex
                 assistentes = null;
                 Clock.Close();
                 Clock.Dispose();
-                Clock = null;
                 explorer = null;
                 explorers = null;
                 f = null;
