@@ -2052,7 +2052,7 @@ namespace TalbeNex
         {
             object[] parameters = new object[1];
             parameters[0] = valor;
-            targetObject.GetType().InvokeMember(propertyName, System.Reflection.BindingFlags.SetProperty | System.Reflection.BindingFlags.SetField | System.Reflection.BindingFlags.Public,
+            targetObject.GetType().InvokeMember(propertyName, System.Reflection.BindingFlags.SetProperty | System.Reflection.BindingFlags.SetField | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance,
             null, targetObject, parameters);
             parameters = null;
             return targetObject.GetType().InvokeMember(propertyName, System.Reflection.BindingFlags.GetProperty |

@@ -87,7 +87,7 @@ namespace Outlook
             }
         }
 
-        public string Organizer { get { return ""; } }
+        public string Organizer { get; set; } = "";
         public string EntryID { get { return Series != null ? Series.EntryID : entryId; } }
         public DateTime CreationTime { get { return Series != null ? Series.CreationTime : created; } }
         public object Parent { get { return Series != null ? Series.Parent : folder; } }

@@ -107,6 +107,7 @@ namespace TalbeNex.Tests
                 Assert.Equal(Outlook.OlSensitivity.olPrivate, m.Sensitivity);
                 Assert.Equal(Outlook.OlMeetingStatus.olMeeting, m.MeetingStatus);
                 Assert.Contains("Rui Costa", m.RequiredAttendees);
+                Assert.Equal("Ana Silva", m.Organizer);
                 Assert.True(Item(h.Folder(Own), allDay).AllDayEvent);
 
                 Outlook.RecurrencePattern w = Item(h.Folder(Own), weekly).GetRecurrencePattern();
