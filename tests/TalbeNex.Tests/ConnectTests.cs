@@ -124,6 +124,21 @@ namespace TalbeNex.Tests
         }
 
         [Fact]
+        public void RestoreWithoutAServerSaysSoAndBuildsNothing()
+        {
+            Seed();
+            Entry("ana", "First", 20270104, 90000, 30);
+            new Utilitarios().setServerHKCU("127.0.0.3");
+            using (Host h = new Host())
+            {
+                h.Button("Restore").Execute();
+                Assert.Contains(Boxes.Seen, m => m.StartsWith("Restaura bdconnect: "));
+                Assert.Throws<System.Runtime.InteropServices.COMException>(() => h.Folder(Own));
+                Assert.False(h.AddIn.logonOk);
+            }
+        }
+
+        [Fact]
         public void LaterRestoreEmptiesTheCurrentFolderAndFillsItAgain()
         {
             Seed();
@@ -189,6 +204,7 @@ namespace TalbeNex.Tests
             Seed();
             int own = Entry("ana", "Own", 20270104, 90000, 30);
             int ruis = Entry("rui", "By Rui", 20270105, 90000, 30);
+            int anas = Entry("rui", "By Ana", 20270106, 90000, 30, "ana");
             using (Host h = new Host())
             {
                 h.Button("Restore").Execute();
@@ -196,6 +212,11 @@ namespace TalbeNex.Tests
                 a.Subject = "Own changed";
                 a.Save();
                 Assert.Equal("Own changed", Db.Scalar("select cal_name from webcal_entry where cal_id = @p0", own));
+                // In rui's WOWN calendar ana may change what she created, and only that.
+                a = Item(h.Folder(Rui), anas);
+                a.Subject = "Ana's changed";
+                a.Save();
+                Assert.Equal("Ana's changed", Db.Scalar("select cal_name from webcal_entry where cal_id = @p0", anas));
 
                 Outlook.AppointmentItem r = Item(h.Folder(Rui), ruis);
                 r.Subject = "Changed by Ana";
