@@ -164,20 +164,24 @@ namespace TalbeNex
 
 		/// <summary>
 		/// Adds the item as a new entry in user's calendar, with user as organiser, then stores the
-		/// new cal_id in the item's "calid" property and saves the item.
+		/// new cal_id and the entry's modification time in the item's "calid" and "LastModification"
+		/// properties and saves the item.
 		/// </summary>
 		public void insertAppointmentByUser(string user, Outlook.AppointmentItem item)
 		{
 			int cal_id;
+			object[] values = entryValues(item, u.getLoginHKCU());
 			using (NpgsqlTransaction t = conn.BeginTransaction())
 			{
-				cal_id = (int)query("insert into webcal_entry (cal_date, cal_time, cal_mod_date, cal_mod_time, cal_duration, cal_priority, cal_type, cal_access, cal_name, cal_description, cal_create_by) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10) returning cal_id", entryValues(item, u.getLoginHKCU())).Rows[0][0];
+				cal_id = (int)query("insert into webcal_entry (cal_date, cal_time, cal_mod_date, cal_mod_time, cal_duration, cal_priority, cal_type, cal_access, cal_name, cal_description, cal_create_by) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10) returning cal_id", values).Rows[0][0];
 				query("insert into webcal_entry_user (cal_id, cal_login, cal_status, cal_id_outlook) values (@p0, @p1, 'O', @p2)", cal_id, user, item.EntryID);
 				writeExtras(cal_id, item);
 				t.Commit();
 			}
 			item.UserProperties.Add("calid", Outlook.OlUserPropertyType.olNumber, Type.Missing, Type.Missing);
 			item.UserProperties["calid"].Value = cal_id;
+			item.UserProperties.Add("LastModification", Outlook.OlUserPropertyType.olDateTime, Type.Missing, Type.Missing);
+			item.UserProperties["LastModification"].Value = u.parseData((int)values[2], (int)values[3]);
 			item.Save();
 		}
 

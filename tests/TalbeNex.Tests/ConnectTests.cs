@@ -176,6 +176,7 @@ namespace TalbeNex.Tests
                 h.Tick();
                 Assert.Equal("After", Item(own, changed).Subject);
                 Assert.Null(Item(own, gone));
+                Assert.Empty(Boxes.Seen);
             }
         }
 
