@@ -12,6 +12,7 @@ static class Program
         addin.OnConnection(app, Extensibility.ext_ConnectMode.ext_cm_Startup, addin, ref custom);
         addin.OnStartupComplete(ref custom);
         System.Windows.Forms.Application.Run(new Outlook.ExplorerWindow(app.ActiveExplorer()));
+        app.Quit();
         addin.OnBeginShutdown(ref custom);
         addin.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
     }

@@ -145,6 +145,7 @@ namespace TalbeNex.Tests
         public void Dispose()
         {
             Explorer.Close();
+            App.Quit();
             AddIn.OnBeginShutdown(ref custom);
             AddIn.OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
         }
