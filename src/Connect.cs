@@ -44,8 +44,10 @@ namespace TalbeNex
         public string[] assistentes;
         /// <summary>
         /// While not zero, the item event handlers skip their server writes and permission checks.
-        /// Code that deletes or recreates Outlook items itself sets this to 1 first, so those
-        /// changes are not echoed back to the server or refused as unauthorised.
+        /// Code that deletes or recreates Outlook items itself adds 1 first and takes it off at
+        /// the end, so those changes are not echoed back to the server or refused as unauthorised.
+        /// The timer's thread and the user's may overlap, so each run counts itself in and out
+        /// rather than saving and restoring the value.
         /// </summary>
         public int del = 0;
         public int PDel;
@@ -94,11 +96,6 @@ namespace TalbeNex
 
         private Utilitarios u = new Utilitarios();
         private BdPostgres bd = new BdPostgres();
-        /// <summary>
-        /// Holds the value of del from before a bulk operation set it to 1, so that value can be
-        /// put back afterwards.
-        /// </summary>
-        public int del_old;
 
         public Connect() { }
 
@@ -315,9 +312,8 @@ namespace TalbeNex
         {
             log_debug.WriteLine("-------------------Clock_Elapsed-------------------");
             // Events that fire while the sync creates and deletes items must not write back to the
-            // server. The earlier del value is kept and put back at the end.
-            del_old = del;
-            del = 1;
+            // server, so del is raised for the run and lowered again at the end.
+            System.Threading.Interlocked.Increment(ref del);
             //eventos do outlook
             log_debug.WriteLine("-------------------Clock_Elapsed_reset_events-------------------");
             #region
@@ -410,9 +406,8 @@ namespace TalbeNex
                 // recover once the settings are fixed.
                 startTimer();
             }
-            // del is put back to its value from before this run, not simply set to zero.
-            del = 0;
-            del = del_old;               
+            // del is lowered by this run's share only, not simply set to zero.
+            System.Threading.Interlocked.Decrement(ref del);
             #endregion
             log_debug.WriteLine("-------------------Fim_Clock_Elapsed-------------------");
         }
@@ -482,8 +477,7 @@ namespace TalbeNex
         private void MyButtonRestaurar_Click(Microsoft.Office.Core.CommandBarButton cmdBarbutton, ref bool cancel)
         {
             log_debug.WriteLine("-------------------MyButtonRestaurar_Click-------------------");
-            del_old = del;
-            del = 1;
+            System.Threading.Interlocked.Increment(ref del);
             try
             {
                 if (u.getLoginHKCU() != "error" && u.getAssistenteHKCU() != "error" && u.getServerHKCU() != "error")
@@ -596,9 +590,8 @@ namespace TalbeNex
             { log_debug.WriteLine("erro MyButtonRestaurar: " + exRestaurar.Message + " e.Source: " + exRestaurar.Source.ToString());
                 u.escreve("erro MyButtonRestaurar: " + exRestaurar.Message + " e.Source: " + exRestaurar.Source.ToString());
             }
-            // Restores the suppression flag saved at the start, so events are handled again.
-            del = 0;
-            del = del_old;
+            // Takes off the suppression added at the start, so events are handled again.
+            System.Threading.Interlocked.Decrement(ref del);
 
         }
                
@@ -826,8 +819,7 @@ namespace TalbeNex
                                 // The item is deleted and recreated in this branch. Suppressing
                                 // events keeps those steps from being seen as user edits or
                                 // deletions.
-                                del_old = del;
-                                del = 1;
+                                System.Threading.Interlocked.Increment(ref del);
                                 //Apagar e criar tudo de novo e nao deixar calarme e sem reminder............
                                 DataTable dsApp = bd.getAppointmentsByCalId(cal_id);
                                 // The column positions are fixed: 0 cal_id, 3 creator, 4 to 5 date
@@ -866,8 +858,7 @@ namespace TalbeNex
                                 else { cal_status = ""; }
                                 this.createAppointmentsInOutlookObject(assistente, cal_id, calby, cal_status, cal_date, cal_time, cal_mod_date, cal_mod_time, cal_duration, cal_pri, cal_type, cal_access, name, description, location, dsRecurrent, dsRecurrentExceptions, dsReminder, dsCategory, dsParticipantes);
                                 u.escreve("Does not have permissions to modify this appointment!!!");
-                                del = 0;
-                                del = del_old;
+                                System.Threading.Interlocked.Decrement(ref del);
                             }
                             #endregion
                         }
@@ -875,8 +866,10 @@ namespace TalbeNex
                     }
                     catch (Exception ex)
                     {
-                        log_debug.WriteLine("erro ItemChange_: " + ex.Message + " --> " + ex.Source.ToString() + " --> " + ex.InnerException.ToString());
-                        u.escreve("erro ItemChange_: " + ex.Message + " --> " + ex.Source.ToString() + " --> " + ex.InnerException.ToString());
+                        log_debug.WriteLine("erro ItemChange_: " + ex.Message + " --> " + ex.Source.ToString() + " --> " + ex.InnerException);
+                        // The add-in's own saves (del not zero), such as a copy whose calid was
+                        // cleared before its delete, fail the lookups above and are only logged.
+                        if (del == 0) { u.escreve("erro ItemChange_: " + ex.Message + " --> " + ex.Source.ToString() + " --> " + ex.InnerException); }
                     }
                     #endregion
                 }
@@ -887,8 +880,8 @@ namespace TalbeNex
                 }
             }
             catch (Exception ex) {
-                log_debug.WriteLine("erro ItemChange" + ex.Message + " exItemChange.Source: " + ex.Source.ToString() + " --> " + ex.InnerException.ToString());
-                u.escreve("erro ItemChange" + ex.Message + " exItemChange.Source: " + ex.Source.ToString() + " --> " + ex.InnerException.ToString());
+                log_debug.WriteLine("erro ItemChange" + ex.Message + " exItemChange.Source: " + ex.Source.ToString() + " --> " + ex.InnerException);
+                u.escreve("erro ItemChange" + ex.Message + " exItemChange.Source: " + ex.Source.ToString() + " --> " + ex.InnerException);
             }
             C = null;
         }
@@ -1031,8 +1024,8 @@ namespace TalbeNex
             }
             catch (Exception ex)
             {
-                log_debug.WriteLine("erro ItemRemove: " + ex.Message + " exItemRemove.Source: " + ex.Source.ToString() + " --> " + ex.InnerException.ToString());
-                u.escreve("erro ItemRemove: " + ex.Message + " exItemRemove.Source: " + ex.Source.ToString() + " --> " + ex.InnerException.ToString());
+                log_debug.WriteLine("erro ItemRemove: " + ex.Message + " exItemRemove.Source: " + ex.Source.ToString() + " --> " + ex.InnerException);
+                u.escreve("erro ItemRemove: " + ex.Message + " exItemRemove.Source: " + ex.Source.ToString() + " --> " + ex.InnerException);
             }
             #endregion
         }
@@ -1289,6 +1282,8 @@ namespace TalbeNex
                 }
                 log_debug.WriteLine("-------------------try_erro_sincroGestorParaOutlook-------------------");
                 pBarForm = null;
+                // The caller shows the error, so a failed sync is not taken for a finished one.
+                throw;
             }
             log_debug.WriteLine("-------------------fim_sincroGestorParaOutlook-------------------");
 
@@ -1490,8 +1485,8 @@ namespace TalbeNex
                             recPattern.RecurrenceType = Outlook.OlRecurrenceType.olRecursWeekly;
                             // Seven flags, Sunday first, where 'y' marks a day included. For
                             // example, "nynynnn" gives Monday and Wednesday. The Sunday test
-                            // assigns, and the later tests add their day to whatever is already
-                            // set.
+                            // sets the mask afresh, so the start's own day is dropped when its
+                            // flag is not set, and the later tests add their day to it.
                             string strRecweek = dtRecurrent.Rows[0].ItemArray.GetValue(4).ToString();
                             int p1 = strRecweek.ToCharArray()[0].CompareTo('y');
                             int p2 = strRecweek.ToCharArray()[1].CompareTo('y');
@@ -1500,7 +1495,7 @@ namespace TalbeNex
                             int p5 = strRecweek.ToCharArray()[4].CompareTo('y');
                             int p6 = strRecweek.ToCharArray()[5].CompareTo('y');
                             int p7 = strRecweek.ToCharArray()[6].CompareTo('y');
-                            if (p1 == 0) { recPattern.DayOfWeekMask = Outlook.OlDaysOfWeek.olSunday;}
+                            recPattern.DayOfWeekMask = (p1 == 0) ? Outlook.OlDaysOfWeek.olSunday : 0;
                             if (p2 == 0) { recPattern.DayOfWeekMask = recPattern.DayOfWeekMask | Outlook.OlDaysOfWeek.olMonday; }
                             if (p3 == 0) { recPattern.DayOfWeekMask = recPattern.DayOfWeekMask | Outlook.OlDaysOfWeek.olTuesday; }
                             if (p4 == 0) { recPattern.DayOfWeekMask = recPattern.DayOfWeekMask | Outlook.OlDaysOfWeek.olWednesday; }
@@ -1777,7 +1772,7 @@ namespace TalbeNex
                             int p5 = strRecweek.ToCharArray()[4].CompareTo('y');
                             int p6 = strRecweek.ToCharArray()[5].CompareTo('y');
                             int p7 = strRecweek.ToCharArray()[6].CompareTo('y');
-                            if (p1 == 0) { recPattern.DayOfWeekMask = Outlook.OlDaysOfWeek.olSunday; }
+                            recPattern.DayOfWeekMask = (p1 == 0) ? Outlook.OlDaysOfWeek.olSunday : 0;
                             if (p2 == 0) { recPattern.DayOfWeekMask = recPattern.DayOfWeekMask | Outlook.OlDaysOfWeek.olMonday; }
                             if (p3 == 0) { recPattern.DayOfWeekMask = recPattern.DayOfWeekMask | Outlook.OlDaysOfWeek.olTuesday; }
                             if (p4 == 0) { recPattern.DayOfWeekMask = recPattern.DayOfWeekMask | Outlook.OlDaysOfWeek.olWednesday; }
@@ -1851,8 +1846,8 @@ namespace TalbeNex
                     }
                     catch (Exception exception)
                     {
-                        log_debug.WriteLine("criar Exceptions update: " + exception.Message + "->" + exception.Source.ToString() + " e.InnerException=" + exception.InnerException.ToString());
-                        u.escreve("criar Exceptions update: " + exception.Message + "->" + exception.Source.ToString() + " e.InnerException=" + exception.InnerException.ToString());
+                        log_debug.WriteLine("criar Exceptions update: " + exception.Message + "->" + exception.Source.ToString() + " e.InnerException=" + exception.InnerException);
+                        u.escreve("criar Exceptions update: " + exception.Message + "->" + exception.Source.ToString() + " e.InnerException=" + exception.InnerException);
                     }
                 }
                 else
@@ -1877,8 +1872,8 @@ namespace TalbeNex
                 oAppt = null;
             }
             catch (Exception ex)
-            { log_debug.WriteLine("error updateAppointmentsInOutlookObject ex.Message: "+ex.Message+ " ex.Source: "+ex.Source.ToString()+" ex.InnerException=" + ex.InnerException.ToString()); 
-                u.escreve("error updateAppointmentsInOutlookObject ex.Message: " + ex.Message + " ex.Source: " + ex.Source.ToString() + " ex.InnerException=" + ex.InnerException.ToString()); }
+            { log_debug.WriteLine("error updateAppointmentsInOutlookObject ex.Message: "+ex.Message+ " ex.Source: "+ex.Source.ToString()+" ex.InnerException=" + ex.InnerException); 
+                u.escreve("error updateAppointmentsInOutlookObject ex.Message: " + ex.Message + " ex.Source: " + ex.Source.ToString() + " ex.InnerException=" + ex.InnerException); }
         }
 
         //métodos de operações auxiliares
@@ -2175,8 +2170,7 @@ namespace TalbeNex
             log_debug.WriteLine("-------------------Restaurar_Total-------------------");
             // Like the Restore button, the restore's own deletes and creates must not reach the
             // item handlers as user edits.
-            del_old = del;
-            del = 1;
+            System.Threading.Interlocked.Increment(ref del);
             try
             {
                 string login = u.getLoginHKCU();
@@ -2225,7 +2219,7 @@ namespace TalbeNex
                 log_debug.WriteLine("erro Restaurar_Total() " + ex.Message);
                 u.escreve("erro Restaurar_Total() " + ex.Message);
             }
-            del = del_old;
+            System.Threading.Interlocked.Decrement(ref del);
             log_debug.WriteLine("Fim Restaurar_Total");
         }
         

@@ -35,9 +35,8 @@ namespace TalbeNex
 				dateSTR = dateSTR + " " + hour + ":" + minute + ":" + second;
 			}
 
-			// Convert.ToDateTime reads the string with the current culture, so the day/month/year
-			// order built above only parses correctly where the culture puts the day first.
-			DateTime result = Convert.ToDateTime(dateSTR);
+			// The day/month/year order built above is read as such whatever the current culture.
+			DateTime result = DateTime.ParseExact(dateSTR, new String[] { "d/M/yyyy", "d/M/yyyy H:m:s" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None);
 
 			return result;
 		}
@@ -51,7 +50,7 @@ namespace TalbeNex
 
 			String dateSTR = day + "/" + month + "/" + year;
 
-			DateTime result = Convert.ToDateTime(dateSTR);
+			DateTime result = DateTime.ParseExact(dateSTR, "d/M/yyyy", System.Globalization.CultureInfo.InvariantCulture);
 
 			return result;
 		}

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -33,6 +35,12 @@ namespace TalbeNex.Tests
         static void Repeats(int id, string type, int end, int frequency, string days)
         {
             Db.Exec("insert into webcal_entry_repeats (cal_id, cal_type, cal_end, cal_frequency, cal_days) values (@p0, @p1, @p2, @p3, @p4)", id, type, end, frequency, days);
+        }
+
+        /// <summary>Marks the entry as modified two seconds from now, after the last sync's stamp.</summary>
+        static void Touch(int id)
+        {
+            Db.Exec("update webcal_entry set cal_mod_date = to_char(localtimestamp + interval '2 seconds', 'YYYYMMDD')::int, cal_mod_time = to_char(localtimestamp + interval '2 seconds', 'HH24MISS')::int where cal_id = @p0", id);
         }
 
         static Outlook.AppointmentItem Item(Outlook.MAPIFolder folder, int calid)
@@ -146,10 +154,15 @@ namespace TalbeNex.Tests
             using (Host h = new Host())
             {
                 h.Button("Restore").Execute();
-                Entry("ana", "Second", 20270105, 90000, 30);
-                h.Button("Restore").Execute();
+                Entry("ana", "Second", 20270115, 90000, 30);
+                // The server's dates read the same where the culture puts the month first.
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                try { h.Button("Restore").Execute(); }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
 
                 Assert.Equal(new[] { "First", "Second" }, h.Folder(Own).Items.Cast<Outlook.AppointmentItem>().Select(a => a.Subject).OrderBy(s => s));
+                Assert.Equal(new[] { new DateTime(2027, 1, 4, 9, 0, 0), new DateTime(2027, 1, 15, 9, 0, 0) }, h.Folder(Own).Items.Cast<Outlook.AppointmentItem>().OrderBy(a => a.Subject).Select(a => a.Start));
                 Assert.Equal(2, Count("select count(*) from webcal_entry"));
             }
         }
@@ -160,6 +173,8 @@ namespace TalbeNex.Tests
             Seed();
             int changed = Entry("ana", "Before", 20270104, 90000, 30);
             int gone = Entry("ana", "Gone", 20270105, 90000, 30);
+            int weekly = Entry("ana", "Weekly", 20270104, 90000, 30);
+            Repeats(weekly, "weekly", 0, 1, "nynynnn");
             using (Host h = new Host())
             {
                 // An item left in the folder from an earlier session, never sent to the server.
@@ -167,16 +182,31 @@ namespace TalbeNex.Tests
                 Add(own, "Offline");
 
                 h.Tick();
-                Assert.Equal(3, own.Items.Count);
+                Assert.Equal(4, own.Items.Count);
                 int offline = Count("select cal_id from webcal_entry where cal_name = 'Offline'");
                 Assert.Equal(offline, Convert.ToInt32(Item(own, offline).UserProperties["calid"].Value));
 
-                Db.Exec("update webcal_entry set cal_name = 'After', cal_mod_date = to_char(localtimestamp + interval '2 seconds', 'YYYYMMDD')::int, cal_mod_time = to_char(localtimestamp + interval '2 seconds', 'HH24MISS')::int where cal_id = @p0", changed);
+                Db.Exec("update webcal_entry set cal_name = 'After' where cal_id = @p0", changed);
+                Touch(changed);
                 Db.Exec("delete from webcal_entry_user where cal_id = @p0", gone);
+                // Monday, the series' first day, is dropped from it.
+                Db.Exec("update webcal_entry_repeats set cal_days = 'nnnynnn' where cal_id = @p0", weekly);
+                Touch(weekly);
                 h.Tick();
                 Assert.Equal("After", Item(own, changed).Subject);
                 Assert.Null(Item(own, gone));
+                Assert.Equal(Outlook.OlDaysOfWeek.olWednesday, Item(own, weekly).GetRecurrencePattern().DayOfWeekMask);
                 Assert.Empty(Boxes.Seen);
+
+                // Restore clicked while a tick runs (the tick's update of 'changed' raises ItemChange):
+                // once both are over, adds reach the server again.
+                Touch(changed);
+                Outlook.ItemsEvents_ItemChangeEventHandler click = delegate { h.Button("Restore").Execute(); };
+                own.Items.ItemChange += click;
+                h.Tick();
+                own.Items.ItemChange -= click;
+                Add(own, "Later");
+                Assert.Equal(1, Count("select count(*) from webcal_entry where cal_name = 'Later'"));
             }
         }
 
@@ -225,6 +255,13 @@ namespace TalbeNex.Tests
                 Assert.Contains("Does not have permissions to modify this appointment!!!", Boxes.Seen);
                 Assert.Equal("By Rui", Item(h.Folder(Rui), ruis).Subject);
                 Assert.Equal("By Rui", Db.Scalar("select cal_name from webcal_entry where cal_id = @p0", ruis));
+
+                // An entry gone from the server: the handler shows the error instead of letting it out.
+                Db.Exec("delete from webcal_entry_user where cal_id = @p0", own);
+                a = Item(h.Folder(Own), own);
+                a.Subject = "Gone";
+                a.Save();
+                Assert.Contains(Boxes.Seen, m => m.StartsWith("erro ItemChange_: "));
             }
         }
 
@@ -254,11 +291,16 @@ namespace TalbeNex.Tests
             Seed();
             int own = Entry("ana", "Own", 20270104, 90000, 30);
             int evas = Entry("eva", "Eva's", 20270105, 90000, 30);
+            int gone = Entry("ana", "Gone", 20270106, 90000, 30);
             using (Host h = new Host())
             {
                 h.Button("Restore").Execute();
                 Item(h.Folder(Own), own).Delete();
                 Assert.Equal(0, Count("select count(*) from webcal_entry where cal_id = @p0", own));
+                // An entry gone from the server: the handler shows the error instead of letting it out.
+                Db.Exec("delete from webcal_entry_user where cal_id = @p0", gone);
+                Item(h.Folder(Own), gone).Delete();
+                Assert.Contains(Boxes.Seen, m => m.StartsWith("erro ItemRemove: "));
 
                 h.Explorer.CurrentFolder = h.Folder(Eva);
                 Item(h.Folder(Eva), evas).Delete();
