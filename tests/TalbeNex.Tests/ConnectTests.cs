@@ -154,7 +154,7 @@ namespace TalbeNex.Tests
             using (Host h = new Host())
             {
                 h.Button("Restore").Execute();
-                Entry("ana", "Second", 20270115, 90000, 30);
+                Repeats(Entry("ana", "Second", 20270115, 90000, 30), "daily", 20270120, 1, "nnnnnnn");
                 // The server's dates read the same where the culture puts the month first.
                 CultureInfo culture = Thread.CurrentThread.CurrentCulture;
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
