@@ -833,10 +833,10 @@ namespace TalbeNex
                                 int cal_mod_time = (int)dsApp.Rows[0].ItemArray.GetValue(7);
                                 int cal_duration = (int)dsApp.Rows[0].ItemArray.GetValue(8);
                                 int cal_pri = (int)dsApp.Rows[0].ItemArray.GetValue(9);
-                                string cal_type = (string)dsApp.Rows[0].ItemArray.GetValue(10).ToString();
-                                string cal_access = (string)dsApp.Rows[0].ItemArray.GetValue(11).ToString();
-                                string name = (string)dsApp.Rows[0].ItemArray.GetValue(12).ToString();
-                                string description = (string)dsApp.Rows[0].ItemArray.GetValue(13).ToString();
+                                string cal_type = dsApp.Rows[0].ItemArray.GetValue(10).ToString();
+                                string cal_access = dsApp.Rows[0].ItemArray.GetValue(11).ToString();
+                                string name = dsApp.Rows[0].ItemArray.GetValue(12).ToString();
+                                string description = dsApp.Rows[0].ItemArray.GetValue(13).ToString();
                                 string location ="";
                                 DataTable dtLocation = bd.getLocationByCal_id(cal_id);
                                 if (dtLocation.Rows.Count > 0) { location = (string)dtLocation.Rows[0].ItemArray.GetValue(2); }
@@ -958,13 +958,13 @@ namespace TalbeNex
                         string calstatus, sqlst;
                         sqlst = "select cal_status from webcal_entry_user where cal_login= '" + assistente.Replace("'", "''") + "' and cal_id= " + cal_id + ";";
                         dtcalstat = bd.askDataSet(sqlst);
-                        calstatus = dtcalstat.Rows[0].ItemArray.GetValue(0).ToString().TrimEnd((Char[])null);
+                        calstatus = dtcalstat.Rows[0].ItemArray.GetValue(0).ToString().TrimEnd(null);
                         //ir ver o cal_create_by na webcal_entry para ver quem é que criou o event
                         DataTable dtcalby;
                         string calby, sqlby;
                         sqlby = "select cal_create_by from webcal_entry where cal_id= " + cal_id + ";";
                         dtcalby = bd.askDataSet(sqlby);
-                        calby = dtcalby.Rows[0].ItemArray.GetValue(0).ToString().TrimEnd((Char[])null);
+                        calby = dtcalby.Rows[0].ItemArray.GetValue(0).ToString().TrimEnd(null);
                         #region verificar ppermissoes
                         // The same rule as for edits. Allowed deletes are removed from the server.
                         // Refused ones are rebuilt from the server and the copy in Deleted Items
@@ -978,17 +978,17 @@ namespace TalbeNex
                         {
                             DataTable dsApp = bd.getAppointmentsByCalId(cal_id);
                             cal_id = (int)dsApp.Rows[0].ItemArray.GetValue(0);
-                            string cal_create_by = (string)dsApp.Rows[0].ItemArray.GetValue(3).ToString();
+                            string cal_create_by = dsApp.Rows[0].ItemArray.GetValue(3).ToString();
                             int cal_date = (int)dsApp.Rows[0].ItemArray.GetValue(4);
                             int cal_time = (int)dsApp.Rows[0].ItemArray.GetValue(5);
                             int cal_mod_date = (int)dsApp.Rows[0].ItemArray.GetValue(6);
                             int cal_mod_time = (int)dsApp.Rows[0].ItemArray.GetValue(7);
                             int cal_duration = (int)dsApp.Rows[0].ItemArray.GetValue(8);
                             int cal_pri = (int)dsApp.Rows[0].ItemArray.GetValue(9);
-                            string cal_type = (string)dsApp.Rows[0].ItemArray.GetValue(10).ToString();
-                            string cal_access = (string)dsApp.Rows[0].ItemArray.GetValue(11).ToString();
-                            string name = (string)dsApp.Rows[0].ItemArray.GetValue(12).ToString();
-                            string description = (string)dsApp.Rows[0].ItemArray.GetValue(13).ToString();
+                            string cal_type = dsApp.Rows[0].ItemArray.GetValue(10).ToString();
+                            string cal_access = dsApp.Rows[0].ItemArray.GetValue(11).ToString();
+                            string name = dsApp.Rows[0].ItemArray.GetValue(12).ToString();
+                            string description = dsApp.Rows[0].ItemArray.GetValue(13).ToString();
                             string location = "";
                             DataTable dtLocation = bd.getLocationByCal_id(cal_id);
                             if (dtLocation.Rows.Count > 0) { location = (string)dtLocation.Rows[0].ItemArray.GetValue(2); }
@@ -1343,7 +1343,7 @@ namespace TalbeNex
                             string calstatus = dtE.Rows[0].ItemArray.GetValue(2).ToString();
                             DateTime dtmodif = (DateTime)oAppItem.UserProperties["LastModification"].Value;
                             DataTable dt = bd.getAppointmentsByCalId(cal_id);
-                            string calby = (string)dt.Rows[0].ItemArray.GetValue(3).ToString();
+                            string calby = dt.Rows[0].ItemArray.GetValue(3).ToString();
                             //se a data de modificacao e maior, e a permissao organiz faz update, se for writealarm tb, se status for a, w ou r nao faz e apaga
                             if (dtmodif >= dataSincro && !((permi.Equals("WALL") && calstatus.Equals("O"))) && (permi.Equals("WOWN") && calby.Equals(login)))
                             {
@@ -1454,7 +1454,7 @@ namespace TalbeNex
                 }
                 for (int s = 0; s < dtParticipantes.Rows.Count; s++)
                 {
-                    nparticip = (string)(dtParticipantes.Rows[s].ItemArray.GetValue(0).ToString());
+                    nparticip = dtParticipantes.Rows[s].ItemArray.GetValue(0).ToString();
                     DataTable dsStatus;
                     dsStatus = bd.getCalSatusByCal_idAndUser(cal_id, nparticip);
                     string nome = bd.getNameByUserInIPBox(nparticip).ToString();
@@ -1539,7 +1539,7 @@ namespace TalbeNex
                         oAppItem.BusyStatus = Outlook.OlBusyStatus.olFree;
                     }
                     DateTime start = u.parseDataSemTime(date);// usado recPatter pq é recorrente data é o mesmo d dados
-                    recPattern.PatternStartDate = Convert.ToDateTime(start);
+                    recPattern.PatternStartDate = start;
                     string date2 = dtRecurrent.Rows[0].ItemArray.GetValue(2).ToString();
                     if (date2 != "" && date2 != "0")
                     {
@@ -1741,7 +1741,7 @@ namespace TalbeNex
                 }
                 for (int s = 0; s < dtParticipantes.Rows.Count; s++)
                 {
-                    nparticip = (string)(dtParticipantes.Rows[s].ItemArray.GetValue(0).ToString());
+                    nparticip = dtParticipantes.Rows[s].ItemArray.GetValue(0).ToString();
                     DataTable dsStatus;
                     dsStatus = bd.getCalSatusByCal_idAndUser(cal_id, nparticip);
                     participantes = participantes + bd.getNameByUserInIPBox(nparticip).ToString() + ";";
@@ -1815,7 +1815,7 @@ namespace TalbeNex
                         oAppt.BusyStatus = Outlook.OlBusyStatus.olFree;
                     }
                     DateTime start = u.parseDataSemTime(date);// usado recPatter pq é recorrente data é o mesmo d dados
-                    recPattern.PatternStartDate = Convert.ToDateTime(start);
+                    recPattern.PatternStartDate = start;
                     string date2 = dtRecurrent.Rows[0].ItemArray.GetValue(2).ToString();
                     if (date2 != "" && date2 != "0")
                     {
