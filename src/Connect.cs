@@ -630,8 +630,7 @@ namespace TalbeNex
                 {
                     DataTable dtpermi;
                     dtpermi = bd.getPermissoes(assistente, login);
-                    int a = 0, b = 0;
-                    permi = dtpermi.Rows[a].ItemArray.GetValue(b).ToString().TrimEnd(null);
+                    permi = dtpermi.Rows[0].ItemArray.GetValue(0).ToString().TrimEnd(null);
                 }
                 // setpermi reads the permission again from the stored assistant and overwrites the
                 // value set just above.
@@ -941,7 +940,6 @@ namespace TalbeNex
                     #region ciclo para apagar
                     ///s por aux porque basta apagar 1 para os outros seguirem caso seja recorrente. colocar 
                     Outlook.AppointmentItem AppRemoveC;
-                    int PDI = PDel;
                     // For a series, removing one item is enough, because the other occurrences go
                     // with it.
                     for (int i2 = 1; i2 <= aux; i2++)
@@ -1148,7 +1146,7 @@ namespace TalbeNex
             // Goes from the highest index down, because deleting item i shifts the items after it.
             for (int i = itemsNum; i >= 1; i--)
             {
-                ((Outlook.AppointmentItem)items[i]).Delete(); ;
+                ((Outlook.AppointmentItem)items[i]).Delete();
             }
             items = oFolder.Items;
             items = null;
@@ -1530,7 +1528,7 @@ namespace TalbeNex
                     // The pattern times take only the time of day. The end is the start plus
                     // duration. For example, 09:30 plus 90 minutes gives 11:00.
                     recPattern.StartTime = Convert.ToDateTime(timeStart);
-                    string timeEnd = +dt.AddMinutes(duration).Hour + ":" + dt.AddMinutes(duration).Minute + ":" + dt.AddMinutes(duration).Second;
+                    string timeEnd = dt.AddMinutes(duration).Hour + ":" + dt.AddMinutes(duration).Minute + ":" + dt.AddMinutes(duration).Second;
                     recPattern.EndTime = Convert.ToDateTime(timeEnd);
                     //caso seja allday a duraçao é 1440
                     if (time < 0)
@@ -1806,7 +1804,7 @@ namespace TalbeNex
                     //start & end
                     string timeStart = dt.Hour + ":" + dt.Minute + ":" + dt.Second;
                     recPattern.StartTime = Convert.ToDateTime(timeStart);
-                    string timeEnd = +dt.AddMinutes(duration).Hour + ":" + dt.AddMinutes(duration).Minute + ":" + dt.AddMinutes(duration).Second;
+                    string timeEnd = dt.AddMinutes(duration).Hour + ":" + dt.AddMinutes(duration).Minute + ":" + dt.AddMinutes(duration).Second;
                     recPattern.EndTime = Convert.ToDateTime(timeEnd);
                     //caso seja allday a duraçao é 1440
                     if (time < 0)
@@ -1897,8 +1895,7 @@ namespace TalbeNex
         /// <returns>Retorna o numero de itens da pasta ativa</returns>
         public int numFolderItems()
         {
-            int a = explorer.CurrentFolder.Items.Count;
-            return a;
+            return explorer.CurrentFolder.Items.Count;
         }
 
         /// <summary>
@@ -2132,8 +2129,7 @@ namespace TalbeNex
             {
                 DataTable dtpermi;
                 dtpermi = bd.getPermissoes(assistente, login);
-                int a = 0, b = 0;
-                permi = dtpermi.Rows[a].ItemArray.GetValue(b).ToString().Trim();
+                permi = dtpermi.Rows[0].ItemArray.GetValue(0).ToString().Trim();
                 dtpermi = null;
             }
         }
@@ -2155,8 +2151,7 @@ namespace TalbeNex
             {
                 DataTable dtpermi;
                 dtpermi = bd.getPermissoes(assistente, login);
-                int a = 0, b = 0;
-                retorno = dtpermi.Rows[a].ItemArray.GetValue(b).ToString().Trim();
+                retorno = dtpermi.Rows[0].ItemArray.GetValue(0).ToString().Trim();
                 dtpermi = null;                
             }
             return retorno;
