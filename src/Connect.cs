@@ -1204,8 +1204,8 @@ namespace TalbeNex
                     if ((cal_mod_date > date) || ((cal_mod_date == date) && (cal_mod_time > time)))
                     {
                         string location = "";
-                        DataTable dtLUsers = bd.getLocationByCal_id(cal_id);
-                        if (dtLUsers.Rows.Count > 0) { location = (string)dtLUsers.Rows[0].ItemArray.GetValue(2); }
+                        DataTable dtLocation = bd.getLocationByCal_id(cal_id);
+                        if (dtLocation.Rows.Count > 0) { location = (string)dtLocation.Rows[0].ItemArray.GetValue(2); }
                         DataTable dsRecurrent = bd.getRecurrentByCal_id(cal_id);
                         DataTable dsRecurrentExceptions = bd.getRecurrentExceptionsByCal_id(cal_id);
                         DataTable dsReminder = bd.getReminderByCal_id(cal_id);
@@ -1390,9 +1390,9 @@ namespace TalbeNex
                 Outlook.Application olApp = this.applicationObject as Outlook.Application;
                 Outlook.NameSpace session = olApp.GetNamespace("MAPI");
                 session.Logon("YourValidProfile", System.Reflection.Missing.Value, 0, 1);
-                Outlook.MAPIFolder inboxF = session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderCalendar);
-                Outlook.Items items = inboxF.Items;
-                Outlook.MAPIFolder oFolder = (Outlook.MAPIFolder)inboxF.Parent;
+                Outlook.MAPIFolder calendarF = session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderCalendar);
+                Outlook.Items items = calendarF.Items;
+                Outlook.MAPIFolder oFolder = (Outlook.MAPIFolder)calendarF.Parent;
                 // This lookup is replaced on the next line by the one from MAPIRoot, which decides
                 // the target folder.
                 oFolder = oFolder.Folders["Calendar_iPC " + user + " " + permi];
@@ -1601,7 +1601,7 @@ namespace TalbeNex
                 oAppItem.Save();
                 oAppItem.Close(Outlook.OlInspectorClose.olSave);
                 session.Logoff();
-                inboxF = null;
+                calendarF = null;
                 oFolder = null;
                 olApp = null;
                 session = null;
@@ -1924,9 +1924,9 @@ namespace TalbeNex
                     string login = u.getLoginHKCU();
                     string assistente = u.getAssistenteHKCU();
                     setpermi();
-                    Outlook.AppointmentItem event2 = (Outlook.AppointmentItem)item;
+                    Outlook.AppointmentItem AppDelete = (Outlook.AppointmentItem)item;
                     //ir buscar o id no assistente.
-                    int cal_id = Convert.ToInt32(event2.UserProperties["calid"].Value);
+                    int cal_id = Convert.ToInt32(AppDelete.UserProperties["calid"].Value);
                     //ir ver qual o cal_status porque pode-se apagar só o organizador
                     DataTable dtcalstat;
                     string calstatus, sqlst;
@@ -1944,7 +1944,7 @@ namespace TalbeNex
                     if (permi.Equals("WALL") && calstatus.Equals("O") || permi.Equals("WOWN") && calby.Equals(login))
                     {
                         //fazer o apagar qd a appointment é apagada na base de dados nao cria ciclos ( se der temos que passar para o beforedelete)
-                        bd.deleteAppointmentByUser(assistente, event2);//da erro em recorrencias
+                        bd.deleteAppointmentByUser(assistente, AppDelete);//da erro em recorrencias
                         u.escreve("ja apagou");
                         cancel = false;
                     }
@@ -1953,7 +1953,7 @@ namespace TalbeNex
                         u.escreve("Does not have permissions to erase!!!");
                         cancel = true;
                     }
-                    event2 = null;
+                    AppDelete = null;
 
                 }
             }
@@ -2440,8 +2440,8 @@ namespace TalbeNex
                 Outlook.Application olApp = this.applicationObject as Outlook.Application;
                 Outlook.NameSpace session = olApp.GetNamespace("MAPI");
                 session.Logon("YourValidProfile", System.Reflection.Missing.Value, 0, 1);
-                Outlook.MAPIFolder inboxF = session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderCalendar);
-                Outlook.AppointmentItem oAppItem = (Outlook.AppointmentItem)inboxF.Items.Add(Outlook.OlItemType.olAppointmentItem);
+                Outlook.MAPIFolder calendarF = session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderCalendar);
+                Outlook.AppointmentItem oAppItem = (Outlook.AppointmentItem)calendarF.Items.Add(Outlook.OlItemType.olAppointmentItem);
                 oAppItem.Subject = "for events";
                 oAppItem.Body = "for events";
                 oAppItem.Location = "for events";
@@ -2454,7 +2454,7 @@ namespace TalbeNex
                 oAppItem.Save();
                 oAppItem.Close(Outlook.OlInspectorClose.olSave);
                 session.Logoff();
-                inboxF = null;
+                calendarF = null;
                 olApp = null;
                 session = null;
                 return oAppItem;
